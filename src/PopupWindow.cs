@@ -301,9 +301,8 @@ public class PopupWindow : MonoBehaviour {
 
     void DoActivateWindow(int windowID)
     {
-        // Activation reuses the deactivation field rects; keyRect and emailRect are not used here.
-        cdkey = GUI.TextField(keyUnactivateRect, cdkey);
-        email = GUI.TextField(emailUnactivateRect, email);
+        cdkey = GUI.TextField(keyRect, cdkey);
+        email = GUI.TextField(emailRect, email);
         if (GUI.Button(okRect, "OK", okCancelStyle))
         {
             Activate();

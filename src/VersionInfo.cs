@@ -38,12 +38,11 @@ public class VersionInfo
 
     public override string ToString()
     {
-        // The opening bracket is left unclosed after the map entries.
         string ret = string.Format("[VersionInfo index:{0}, name:{1}, path:{2}", index, name, path);
         foreach(KeyValuePair< string, string> kv in updateDic)
         {
             ret += (", "+kv.Key + ":" + kv.Value);
         }
-        return ret;
+        return ret + "]";
     }
 }

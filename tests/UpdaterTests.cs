@@ -35,6 +35,7 @@ public class UpdaterTests : LauncherTest
         Assert.Equal("1.0", first.name);
         Assert.Equal("1-3.xml", first.GetPatch("3"));
         Assert.Null(first.GetPatch("2"));
+        Assert.Equal("[VersionInfo index:1, name:1.0, path:v1/, 3:1-3.xml]", first.ToString());
     }
 
     [Fact]
