@@ -39,10 +39,10 @@ public abstract class LauncherTest : IDisposable
             Thread.Sleep(20);
             Player.RunFrame();
         }
-        Assert.True(condition());
+        Assert.True(condition(), "timed out");
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         if (LauncherClient.Instance != null)
         {

@@ -72,7 +72,8 @@ namespace UnityEngine
         }
 
         // Steps the coroutines, then calls OnGUI with this frame's input: a click on control number `control`, or
-        // with `text` the text typed into that field or the value set on that slider. Returns the frame's controls.
+        // with `text` the text typed into that field or the value set on that slider. As the engine repaints after an
+        // input event, OnGUI then runs once more with no input. Returns the controls of the frame's last pass.
         public static List<GUIControl> RunFrame(int control = -1, string text = null)
         {
             foreach (IEnumerator routine in coroutines.ToArray())
@@ -85,6 +86,11 @@ namespace UnityEngine
             }
             GUI.BeginFrame(control, text);
             SendMessage("OnGUI");
+            if (control >= 0)
+            {
+                GUI.BeginFrame(-1, null);
+                SendMessage("OnGUI");
+            }
             return GUI.controls;
         }
 
