@@ -31,13 +31,13 @@ public abstract class LauncherTest : IDisposable
         singleton.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
-    // Runs engine frames until the condition holds, for answers that arrive on other threads.
+    // Polls the condition until it holds, for answers that arrive on other threads; a condition that needs the
+    // engine's frames runs them itself.
     protected static void Until(Func<bool> condition)
     {
         for (int i = 0; i < 500 && !condition(); i++)
         {
             Thread.Sleep(20);
-            Player.RunFrame();
         }
         Assert.True(condition(), "timed out");
     }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -17,7 +18,7 @@ public abstract class ScreenTest : LauncherTest
 
     protected ScreenTest()
     {
-        site.files["version.txt"] = new byte[] { (byte)'1', (byte)'.', (byte)'1' };
+        site.files["version.txt"] = Encoding.ASCII.GetBytes("1.1");
         File.WriteAllText("version.txt", "1.0");
         File.WriteAllText("LauncherConfig.xml", "<LauncherConfig><ActivateServerIP>127.0.0.1</ActivateServerIP>"
             + "<ActivateServerPort>" + TestSite.FreePort() + "</ActivateServerPort>"

@@ -164,7 +164,7 @@ public class UpdaterTests : LauncherTest
             Assert.Equal(0.0f, download.Progress);
 
             download.DownLoad(site.Url + "patch.bin", "downloads/patch.bin");
-            Until(() => File.Exists("downloads/patch.bin"));
+            Until(() => { Player.RunFrame(); return File.Exists("downloads/patch.bin"); });
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes("downloads/patch.bin"));
             Assert.Equal(1.0f, download.Progress);
 
