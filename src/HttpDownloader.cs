@@ -130,9 +130,9 @@ public class HttpDownloader
     {
         byte[] buffer = new byte[8192];
         int readLen;
+        var beginTime = stopWatch.ElapsedMilliseconds;
         while ((readLen = input.Read(buffer, 0, buffer.Length)) > 0)
         {
-            var beginTime = stopWatch.ElapsedMilliseconds;
             output.Write(buffer, 0, readLen);
             downloadTotalLen += readLen;
             var timeDelta = stopWatch.ElapsedMilliseconds-beginTime;
@@ -140,6 +140,7 @@ public class HttpDownloader
             {
                 speedInByte =  readLen*1000/timeDelta;
             }
+            beginTime = stopWatch.ElapsedMilliseconds;
         }
     }
 
@@ -224,6 +225,7 @@ public class HttpDownloader
             }
             
             this.DownloadingPatchInfo = patchInfo;
+            downloadTotalLen = 0L;
         }
     }
 
@@ -231,6 +233,8 @@ public class HttpDownloader
     {
         ThreadStart tStart = new ThreadStart(DownloadList);
         Thread thread = new Thread(tStart);
+        stopWatch.Reset();
+        stopWatch.Start();
         thread.Start();
     }
 
@@ -245,9 +249,6 @@ public class HttpDownloader
     
     private void DownloadList()
     {
-        stopWatch.Reset();
-        stopWatch.Start();
-
         bool hasError = false;
         foreach (string file in downloadList)
         {

@@ -151,6 +151,11 @@ public class Main : MonoBehaviour {
             PopupWindow.Instance.ShowMsgBox("game client not exists.");
             return false;
         }
+
+        if(Environment.OSVersion.Platform == PlatformID.Win32NT)
+        {
+            return true;
+        }
         
         string fileName = "chmod";
         string argument = "u+x \"" + LauncherConfig.Instance.ExeFilePath + "\"";

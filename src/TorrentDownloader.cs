@@ -46,7 +46,7 @@ public class TorrentDownloader
             IPAddress ip = IPAddress.Parse(host);
             IPEndPoint ipe = new IPEndPoint(ip, port);//把ip和端口转化为IPEndPoint实例
             //连接套接字
-            Socket sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            using Socket sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             sock.Connect(ipe);
             byte[] data=new byte[1024];
             while (sock.Connected)
@@ -74,7 +74,7 @@ public class TorrentDownloader
                 Debug.Log("Speed:" + speedInByte);
                 Debug.Log("leng:" + downloadTotalLen);
             }
-            // Reached only on a normal close; after an exception the socket is not shut down here.
+            // Reached only on a normal close; after an exception the socket is only disposed.
             sock.Shutdown(SocketShutdown.Both);
             sock.Close();
         }
