@@ -60,14 +60,14 @@ public class TorrentDownloader
 
                 // Each message is expected as "speed_total"; with no '_' the [1] index throws and
                 // ends the read loop.
-                string[] downdataz = downdata.Split('_');
+                string[] fields = downdata.Split('_');
                 long recv_temp = 0;
                 // A field that does not parse leaves the previous value in place.
-                if (long.TryParse(downdataz[0], out recv_temp))
+                if (long.TryParse(fields[0], out recv_temp))
                 {
                     speedInByte = recv_temp;
                 }
-                if (long.TryParse(downdataz[1], out recv_temp))
+                if (long.TryParse(fields[1], out recv_temp))
                 {
                     downloadTotalLen = recv_temp;
                 }

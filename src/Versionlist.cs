@@ -65,10 +65,10 @@ public class Versionlist  {
 									versionInfo.path = childVersion.Attributes["downloadpath"].Value;
 
 									if( childVersion.ChildNodes != null ) {
-										foreach( XmlNode updateDate in childVersion.ChildNodes ) {
-											if( updateDate.Name == "UPDATE" ) {
-												versionInfo.Add( updateDate.Attributes["destversion"].Value,
-																updateDate.Attributes["patch"].Value   );
+										foreach( XmlNode childUpdate in childVersion.ChildNodes ) {
+											if( childUpdate.Name == "UPDATE" ) {
+												versionInfo.Add( childUpdate.Attributes["destversion"].Value,
+																childUpdate.Attributes["patch"].Value   );
 											}
 										}
 									}
