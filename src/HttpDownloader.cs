@@ -231,8 +231,7 @@ public class HttpDownloader
 
     public void BeginLoad()
     {
-        ThreadStart tStart = new ThreadStart(DownloadList);
-        Thread thread = new Thread(tStart);
+        Thread thread = new Thread(DownloadList);
         stopWatch.Reset();
         stopWatch.Start();
         thread.Start();
