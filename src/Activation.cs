@@ -68,7 +68,7 @@ public class Activation
         Activated = false;
     }
 
-    public void CheckActivatation()
+    public void CheckActivation()
     {
         Activated = File.Exists(RecordFileName) && File.ReadAllText(RecordFileName) == MachineRecord;
     }

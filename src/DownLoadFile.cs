@@ -10,7 +10,7 @@ public class DownLoadFile : MonoBehaviour
 
     public void DownLoad(string url, string filePath)
     {
-        StartCoroutine(BeginDowmload(url, filePath));
+        StartCoroutine(BeginDownload(url, filePath));
     }
 
     public float Progress
@@ -30,7 +30,7 @@ public class DownLoadFile : MonoBehaviour
         return www.isDone;
     }
 
-    IEnumerator BeginDowmload(string url, string filePath)
+    IEnumerator BeginDownload(string url, string filePath)
     {
         string path = Path.GetDirectoryName(filePath);
         if(!string.IsNullOrEmpty(path))

@@ -9,7 +9,7 @@ public class LauncherClient : MonoBehaviour
 	void Awake ()
 	{
         instance = this;
-        Activation.Instance.CheckActivatation();
+        Activation.Instance.CheckActivation();
 	}
 	
     public static LauncherClient Instance {

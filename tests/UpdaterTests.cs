@@ -189,13 +189,13 @@ public class UpdaterTests : LauncherTest
         Assert.True(Activation.Instance.Activated);
 
         File.WriteAllText("Activation.dat", Activation.Instance.MD5Encoding("another machine"));
-        Activation.Instance.CheckActivatation();
+        Activation.Instance.CheckActivation();
         Assert.False(Activation.Instance.Activated);
 
         Activation.Instance.Activate();
         Activation.Instance.Deactivate();
         Assert.False(Activation.Instance.Activated);
-        Activation.Instance.CheckActivatation();
+        Activation.Instance.CheckActivation();
         Assert.False(Activation.Instance.Activated);
 
         Directory.CreateDirectory("Activation.dat");
